@@ -11,6 +11,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.Win32;
 using SystemInterface.Microsoft.Win32;
+using SystemInterface.IO;
 
 namespace taldario.PDFCreator.Setup.GUI.Helper
 {

@@ -1,4 +1,4 @@
-using Obsidian;
+using taldario.Obsidian;
 using System.Windows.Input;
 using System.Security.Policy;
 using System;

@@ -1,10 +1,10 @@
-using LicenseValidator.Interface;
-using LicenseValidator.Interface.Data;
-using LicenseValidator.Interface.Tools;
+using taldario.LicenseValidator.Interface;
+using taldario.LicenseValidator.Interface.Data;
+using taldario.LicenseValidator.Interface.Tools;
 using NLog;
-using Obsidian;
-using Obsidian.Interaction.DialogInteractions;
-using Obsidian.Trigger;
+using taldario.Obsidian;
+using taldario.Obsidian.Interaction.DialogInteractions;
+using taldario.Obsidian.Trigger;
 using Optional;
 using taldario.PDFCreator.Setup.GUI.Banners;
 using taldario.PDFCreator.Setup.GUI.Commands;

@@ -1,5 +1,5 @@
 using NLog;
-using Obsidian;
+using taldario.Obsidian;
 using taldario.PDFCreator.Setup.GUI.Helper;
 using taldario.PDFCreator.Setup.GUI.Translations;
 using taldario.PDFCreator.Setup.GUI.Workflow;
