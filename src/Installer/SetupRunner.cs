@@ -329,7 +329,7 @@ namespace taldario.PDFCreator.Setup.GUI.Installer
                     return new InstallResult(exitCode, ExitReason.MsiUninstallFailed, SetupResult.Failed);
                 }
 
-                if (isLicensedEdition && !dontRevokeLicense) RestoreLicenseData();
+                if (isLicensedEdition && dontRevokeLicense) RestoreLicenseData();
             }
 
             return new InstallResult(0, ExitReason.Success, SetupResult.Success);

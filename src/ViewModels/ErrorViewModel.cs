@@ -57,9 +57,7 @@ namespace taldario.PDFCreator.Setup.GUI.ViewModels
 
         public bool IsStepRequired(UserInput userInput)
         {
-            // Looks inverted but matches the pattern in FinalViewModel: the returned flag decides
-            // which of the two end screens the workflow skips.
-            return _setupStatusProvider.Status.InstalledSuccessfully();
+            return !_setupStatusProvider.Status.InstalledSuccessfully();
         }
 
         public Task ExecuteWorkflowStep(UserInput userInput)

@@ -145,8 +145,7 @@ namespace taldario.PDFCreator.Setup.GUI.ViewModels
 
         public bool IsStepRequired(UserInput userInput)
         {
-            // Same inversion as in ErrorViewModel; the two flags decide which end screen is shown.
-            return !_setupStatusProvider.Status.InstalledSuccessfully();
+            return _setupStatusProvider.Status.InstalledSuccessfully();
         }
 
         public virtual Task ExecuteWorkflowStep(UserInput userInput)
