@@ -1,10 +1,12 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using NLog;
 using NLog.Config;
 using NLog.Targets;
+using SystemInterface.IO;
 using taldario.PDFCreator.Setup.GUI;
 using taldario.PDFCreator.Setup.GUI.Helper;
 using taldario.PDFCreator.Setup.GUI.Installer;
@@ -160,6 +162,28 @@ namespace taldario.PDFCreator.Setup.Tests
             Assert.Contains("PROXYPASSWORD=\"***\"", line);
             Assert.DoesNotContain("cret", line);
             Assert.Contains("SERVICEPASSWORD=\"se\"\"cret\"", _wixSharpSetup.MsiParams);
+        }
+    }
+
+    public class PrinterInstallerTests
+    {
+        [Fact]
+        public async Task ExistingPrintersAreUpdatedRepairedOnFailureAndLostOnesReadded()
+        {
+            var installDir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName;
+            var processStarter = new FakeProcessStarter { OnStart = (file, args) => args.StartsWith("updateprinter") ? 1 : 0 };
+            var printerHelper = new FakePrinterHelper();
+            printerHelper.Answers.Enqueue(new List<string> { "PDFCreator" });
+            var printerInstaller = new PrinterInstaller(new RuntimeFileLocationProvider(), new EditionProperties(Edition.Server),
+                processStarter, printerHelper, new FileWrap(), new PathWrap());
+
+            Assert.True(await printerInstaller.InstallOrUpdatePrinterIfRequired(installDir, new[] { "Invoices" }));
+
+            Assert.True(File.Exists(Path.Combine(installDir, "PrinterHelper.exe")));
+            Assert.Equal(new[] { "updateprinter", "repairprinter", "addprinter" }, processStarter.Started.Select(s => s.Split(' ')[1]));
+            Assert.Contains("-server", processStarter.Started[0]);
+            Assert.Contains("-name=Invoices", processStarter.Started[2]);
+            Directory.Delete(installDir, true);
         }
     }
 }
