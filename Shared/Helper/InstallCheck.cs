@@ -145,7 +145,7 @@ namespace taldario.PDFCreator.Setup.Shared.Helper
         private static readonly Logger Logger = LogManager.GetCurrentClassLogger();
 
         /// <summary>The response body, null on any error.</summary>
-        public virtual string Get(string url, string proxyAddress = null, string proxyUsername = null, string proxyPassword = null)
+        public string Get(string url, string proxyAddress = null, string proxyUsername = null, string proxyPassword = null)
         {
             try
             {

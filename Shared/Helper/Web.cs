@@ -68,12 +68,7 @@ namespace taldario.PDFCreator.Setup.Shared.Helper
     public class WebToolsTrackingHelper : IWebToolsTrackingHelper
     {
         private static readonly Logger Logger = LogManager.GetCurrentClassLogger();
-        private readonly WebRequestSender _sender;
-
-        public WebToolsTrackingHelper(WebRequestSender sender = null)
-        {
-            _sender = sender ?? new WebRequestSender();
-        }
+        private readonly WebRequestSender _sender = new WebRequestSender();
 
         public async Task<WebToolsParameters> FetchParameters(string campaign, string trackingId)
         {

@@ -54,7 +54,7 @@ namespace taldario.Banners.Helper
             var window = MainWindow;
             window?.Dispatcher.Invoke(() =>
             {
-                window.Show();
+                window.Visibility = Visibility.Visible;
                 window.Activate();
             });
         }
