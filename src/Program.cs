@@ -36,6 +36,10 @@ namespace taldario.PDFCreator.Setup.GUI
         private readonly IProcessStarter _processStarter = new ProcessStarter();
         private readonly IDownloader _downloader = new Downloader();
         private readonly IRegistry _registry = new RegistryWrap();
+        private readonly MsiHelper _msiHelper = new MsiHelper();
+        private readonly InstallProperties _installProperties = new InstallProperties();
+        private readonly LoggingHelper _loggingHelper;
+        private readonly UserInputHelper _userInputHelper;
         private readonly InstallDirectoryHelper _installDirectoryHelper;
         private readonly ILicenseCheckerBuilder _licenseCheckerBuilder;
         private readonly LicenseStatusHelper _licenseStatusHelper = new LicenseStatusHelper();
@@ -56,7 +60,8 @@ namespace taldario.PDFCreator.Setup.GUI
             var path = new PathWrap();
             var runtimeFileLocationProvider = new RuntimeFileLocationProvider();
             var printerHelper = new PrinterHelper();
-            var userInputHelper = new UserInputHelper(_editionProperties, new DefaultInstallPathProvider(_editionProperties));
+            _loggingHelper = new LoggingHelper(file);
+            _userInputHelper = new UserInputHelper(_editionProperties, new DefaultInstallPathProvider(_editionProperties));
 
             _installDirectoryHelper = new InstallDirectoryHelper(new DirectoryWrap(), _editionProperties);
             _licenseCheckerBuilder = _editionProperties.LicenseProduct == null
@@ -66,33 +71,27 @@ namespace taldario.PDFCreator.Setup.GUI
                 _downloader, GetPdfArchitectDownloadProperties(), _registry);
             _setupRunner = new SetupRunner(new SetupParamsHelper(), new InnoSetupHelper(_registry), printerHelper,
                 new PrinterInstaller(runtimeFileLocationProvider, _editionProperties, _processStarter, printerHelper, file, path),
-                new SettingsBackup(), _pdfArchitectTool, _editionProperties, userInputHelper, _translationUpdater,
-                new MsiHelper(), new GenericSetupWrapper(new Lazy<GenericSetup>(() => new GenericSetup(runtimeFileLocationProvider.PackageFile))),
-                _processStarter, _registry, InstallProperties, new WebToolsTrackingHelper());
+                new SettingsBackup(), _pdfArchitectTool, _editionProperties, _userInputHelper, _translationUpdater,
+                _msiHelper, new GenericSetupWrapper(new Lazy<GenericSetup>(() => new GenericSetup(runtimeFileLocationProvider.PackageFile))),
+                _processStarter, _registry, _installProperties, new WebToolsTrackingHelper());
             _currentVersionHelper = new CurrentVersionHelper(_setupRunner);
-            UserInputHelper = userInputHelper;
-            LoggingHelper = new LoggingHelper(file);
         }
-
-        private InstallProperties InstallProperties { get; } = new InstallProperties();
-        private UserInputHelper UserInputHelper { get; }
-        private LoggingHelper LoggingHelper { get; }
 
         private SetupWorkflow BuildWorkflow()
         {
             var launchConditions = new List<ILaunchCondition>
             {
-                new InstalledVersionCondition(new MsiHelper(), _editionProperties, _setupStatusProvider, _setupRunner)
+                new InstalledVersionCondition(_msiHelper, _editionProperties, _setupStatusProvider, _setupRunner)
             };
             var installCheckRunner = new InstallCheckRunner(_setupStatusProvider, _editionProperties, _currentVersionHelper,
-                new MachineInfoHelper(), new PDFCreatorRegistryHelper(_registry, _editionProperties), InstallProperties,
+                new MachineInfoHelper(), new PDFCreatorRegistryHelper(_registry, _editionProperties), _installProperties,
                 new ArchitectureHelper());
             var verySilentInstaller = new VerySilentInstaller(_licenseCheckerBuilder, _licenseStatusHelper, _setupRunner,
                 _installDirectoryHelper, _serviceLogonCheckHelper);
 
-            return new SetupWorkflow(launchConditions, _setupRunner, UserInputHelper, installCheckRunner,
+            return new SetupWorkflow(launchConditions, _setupRunner, _userInputHelper, installCheckRunner,
                 new CommandLineHelper(), new DeferredMainWindowLauncher(BuildMainWindowLauncher), verySilentInstaller,
-                LoggingHelper);
+                _loggingHelper);
         }
 
         private PdfArchitectDownloadProperties GetPdfArchitectDownloadProperties()
