@@ -23,13 +23,15 @@ namespace taldario.PDFCreator.Setup.GUI
         {
             try
             {
-                var key = Registry.LocalMachine.OpenSubKey($"SOFTWARE\\taldario\\{_editionProperties.InstallFolderName}\\Program");
-                var applicationPath = key?.GetValue("ApplicationPath")?.ToString();
-                // A missing key, missing value or empty value all fall back to the Program Files
-                // folder plus the edition folder name.
-                return string.IsNullOrEmpty(applicationPath)
-                    ? PathSafe.Combine(Environment.GetEnvironmentVariable("PROGRAMFILES"), _editionProperties.InstallFolderName)
-                    : applicationPath;
+                using (var key = Registry.LocalMachine.OpenSubKey($"SOFTWARE\\taldario\\{_editionProperties.InstallFolderName}\\Program"))
+                {
+                    var applicationPath = key?.GetValue("ApplicationPath")?.ToString();
+                    // A missing key, missing value or empty value all fall back to the Program Files
+                    // folder plus the edition folder name.
+                    return string.IsNullOrEmpty(applicationPath)
+                        ? PathSafe.Combine(Environment.GetEnvironmentVariable("PROGRAMFILES"), _editionProperties.InstallFolderName)
+                        : applicationPath;
+                }
             }
             catch (Exception)
             {

@@ -35,6 +35,7 @@ namespace taldario.PDFCreator.Setup.Tests
     {
         public int ExitCode { get; set; }
         public void WaitForExit() { }
+        public void Dispose() { }
     }
 
     /// <summary>Records what is started; OnStart plays the started program and returns its exit code.</summary>
@@ -59,10 +60,23 @@ namespace taldario.PDFCreator.Setup.Tests
     public class FakeRegistry : IRegistry
     {
         public Dictionary<string, object> Values { get; } = new Dictionary<string, object>();
-        public IRegistryKey LocalMachine => null;
+        public FakeRegistryKey LocalMachineKey { get; } = new FakeRegistryKey();
+        public IRegistryKey LocalMachine => LocalMachineKey;
         public object GetValue(string keyName, string valueName, object defaultValue) =>
             Values.TryGetValue(keyName + "|" + valueName, out var value) ? value : defaultValue;
         public void SetValue(string keyName, string valueName, object value) => Values[keyName + "|" + valueName] = value;
+    }
+
+    /// <summary>A key of the fake registry: subkeys by name (a path counts as one name), values by name.</summary>
+    public class FakeRegistryKey : IRegistryKey
+    {
+        public Dictionary<string, FakeRegistryKey> SubKeys { get; } = new Dictionary<string, FakeRegistryKey>();
+        public Dictionary<string, object> Values { get; } = new Dictionary<string, object>();
+        public IRegistryKey OpenBaseKey(Microsoft.Win32.RegistryHive hKey, Microsoft.Win32.RegistryView view) => this;
+        public IRegistryKey OpenSubKey(string name) => SubKeys.TryGetValue(name, out var key) ? key : null;
+        public string[] GetSubKeyNames() => SubKeys.Keys.ToArray();
+        public object GetValue(string name) => Values.TryGetValue(name, out var value) ? value : null;
+        public void Dispose() { }
     }
 
     /// <summary>The MSI run: completes at once with the given error code.</summary>

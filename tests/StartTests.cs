@@ -1,4 +1,6 @@
 using System;
+using System.IO;
+using SystemInterface.IO;
 using taldario.LicenseValidator.Interface.Data;
 using taldario.PDFCreator.Setup.GUI;
 using taldario.PDFCreator.Setup.GUI.Helper;
@@ -54,6 +56,25 @@ namespace taldario.PDFCreator.Setup.Tests
             serverHelper.ApplyRestrictions(server);
             Assert.False(server.PdfArchitectIsSelected);
             Assert.True(server.DisableContextMenu);
+        }
+
+        [Fact]
+        public void InstalledPdfArchitectIsFoundPastAnEntryWithoutPublisher()
+        {
+            var installDir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).FullName;
+            File.WriteAllText(Path.Combine(installDir, "architect.exe"), "");
+            var uninstall = new FakeRegistryKey();
+            uninstall.SubKeys["Other"] = new FakeRegistryKey { Values = { ["DisplayName"] = "Other Tool" } };
+            uninstall.SubKeys["Architect"] = new FakeRegistryKey
+            {
+                Values = { ["DisplayName"] = "PDF Architect 9", ["Publisher"] = "taldario GmbH", ["InstallLocation"] = installDir }
+            };
+            var registry = new FakeRegistry();
+            registry.LocalMachineKey.SubKeys[@"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall"] = uninstall;
+
+            var tool = new PdfArchitectTool(null, null, new PathWrap(), new FileWrap(), null, null, registry);
+
+            Assert.True(tool.LatestVersionIsInstalled());
         }
 
         [Fact]

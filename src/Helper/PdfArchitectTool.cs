@@ -258,7 +258,7 @@ namespace taldario.PDFCreator.Setup.GUI.Helper
                             if (displayNameValue == null) continue;
                             var displayName = displayNameValue.ToString();
 
-                            var publisher = curKey.GetValue("Publisher").ToString();
+                            var publisher = curKey.GetValue("Publisher")?.ToString() ?? "";
                             if (UninstallDisplayNameIsCurrentPdfArchitect(displayName, publisher))
                             {
                                 if (curKey.GetValue("InstallLocation") == null) continue;

@@ -8,6 +8,9 @@ namespace taldario.PDFCreator.Setup.GUI.Helper
         [DllImport("advapi32.dll", SetLastError = true)]
         static extern bool LogonUser(string pszUsername, string pszDomain, string pszPassword, int dwLogonType, int dwLogonProvider, ref IntPtr phToken);
 
+        [DllImport("kernel32.dll", SetLastError = true)]
+        static extern bool CloseHandle(IntPtr hObject);
+
         public bool CanLogon(string fullName, string password)
         {
             IntPtr handle = IntPtr.Zero;
@@ -31,6 +34,8 @@ namespace taldario.PDFCreator.Setup.GUI.Helper
             // Call LogonUser to obtain a handle to an access token.
 
             bool returnValue = LogonUser(username, domain, password, LOGON32_LOGON_NEW_CREDENTIALS, LOGON32_PROVIDER_DEFAULT, ref handle);
+            if (returnValue)
+                CloseHandle(handle);
 
             return returnValue;
         }

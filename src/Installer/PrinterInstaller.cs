@@ -87,20 +87,22 @@ namespace taldario.PDFCreator.Setup.GUI.Installer
                 psi.WindowStyle = ProcessWindowStyle.Hidden;
 
                 _logger.Info("Running PrinterHelper with arguments: {0}", psi.Arguments);
-                var process = _processStarter.StartWithSameElevation(psi);
-                process.WaitForExit();
-
-                _logger.Info("PrinterHelper returned with exit code {0}", process.ExitCode);
-
-                // The helper may not have written the log, so it is only read and deleted if
-                // present.
-                if (_file.Exists(logFile))
+                using (var process = _processStarter.StartWithSameElevation(psi))
                 {
-                    WritePrinterHelperLogfileToLogger(logFile);
-                    _file.Delete(logFile);
-                }
+                    process.WaitForExit();
 
-                return process.ExitCode == 0;
+                    _logger.Info("PrinterHelper returned with exit code {0}", process.ExitCode);
+
+                    // The helper may not have written the log, so it is only read and deleted if
+                    // present.
+                    if (_file.Exists(logFile))
+                    {
+                        WritePrinterHelperLogfileToLogger(logFile);
+                        _file.Delete(logFile);
+                    }
+
+                    return process.ExitCode == 0;
+                }
             });
         }
 
@@ -239,8 +241,9 @@ namespace taldario.PDFCreator.Setup.GUI.Installer
 
                 return true;
             }
-            catch
+            catch (Exception ex)
             {
+                _logger.Error(ex, "Error while installing the printer");
                 return false;
             }
         }

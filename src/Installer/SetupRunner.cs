@@ -160,17 +160,19 @@ namespace taldario.PDFCreator.Setup.GUI.Installer
                 WindowStyle = ProcessWindowStyle.Hidden,
             };
 
-            var process = _processStarter.StartWithSameElevation(uninstallPsi);
-            await Task.Run(() =>
+            using (var process = _processStarter.StartWithSameElevation(uninstallPsi))
             {
-                process.WaitForExit();
-            });
+                await Task.Run(() =>
+                {
+                    process.WaitForExit();
+                });
 
-            // Marks the product as no longer installed before the fresh install starts.
-            _wixSharpSetup.IsCurrentlyInstalled = false;
+                // Marks the product as no longer installed before the fresh install starts.
+                _wixSharpSetup.IsCurrentlyInstalled = false;
 
-            _logger.Info("MSI completed uninstallation process with exit code {0}", process.ExitCode);
-            return process.ExitCode;
+                _logger.Info("MSI completed uninstallation process with exit code {0}", process.ExitCode);
+                return process.ExitCode;
+            }
         }
 
         public async Task<InstallResult> RunInstall(UserInput userInput)

@@ -20,7 +20,7 @@ namespace SystemInterface
 
 namespace SystemInterface.Diagnostics
 {
-    public interface IProcess
+    public interface IProcess : IDisposable
     {
         int ExitCode { get; }
         void WaitForExit();
@@ -40,6 +40,11 @@ namespace SystemInterface.Diagnostics
         public void WaitForExit()
         {
             _process.WaitForExit();
+        }
+
+        public void Dispose()
+        {
+            _process.Dispose();
         }
     }
 }
