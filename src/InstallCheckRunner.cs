@@ -15,16 +15,16 @@ namespace taldario.PDFCreator.Setup.GUI
         private readonly IEditionProperties _editionProperties;
         private readonly ICurrentVersionHelper _versionHelper;
         private readonly IMachineInfoHelper _machineInfoHelper;
-        private readonly IPDFCreatorRegistryHelper _ipdfCreatorRegistryHelper;
+        private readonly IPDFCreatorRegistryHelper _pdfCreatorRegistryHelper;
         private bool _latestPdfArchitectInstalled;
-        private Version _alreadyInstalledpdfArchitectVersion;
+        private Version _alreadyInstalledPdfArchitectVersion;
         private DateTime _startTime;
         private InstallProperties _installProperties;
         private readonly IArchitectureHelper _architectureHelper;
 
         public InstallCheckRunner(ISetupStatusProvider setupStatusProvider, IEditionProperties editionProperties,
             ICurrentVersionHelper versionHelper, IMachineInfoHelper machineInfoHelper,
-            IPDFCreatorRegistryHelper ipdfCreatorRegistryHelper, InstallProperties installProperties,
+            IPDFCreatorRegistryHelper pdfCreatorRegistryHelper, InstallProperties installProperties,
             IArchitectureHelper architectureHelper)
         {
             _architectureHelper = architectureHelper;
@@ -33,7 +33,7 @@ namespace taldario.PDFCreator.Setup.GUI
             _editionProperties = editionProperties;
             _versionHelper = versionHelper;
             _machineInfoHelper = machineInfoHelper;
-            _ipdfCreatorRegistryHelper = ipdfCreatorRegistryHelper;
+            _pdfCreatorRegistryHelper = pdfCreatorRegistryHelper;
         }
 
         /// <summary>
@@ -43,13 +43,13 @@ namespace taldario.PDFCreator.Setup.GUI
         public void InitializeInstallCheckData()
         {
             _startTime = DateTime.Now;
-            _alreadyInstalledpdfArchitectVersion = _machineInfoHelper.GetInstalledPdfArchitectVersion();
+            _alreadyInstalledPdfArchitectVersion = _machineInfoHelper.GetInstalledPdfArchitectVersion();
             _latestPdfArchitectInstalled = false;
-            if (_alreadyInstalledpdfArchitectVersion != null)
+            if (_alreadyInstalledPdfArchitectVersion != null)
             {
                 // An installed PDF Architect counts as latest only from major version 9 on; no
                 // installed version means not latest.
-                _latestPdfArchitectInstalled = _alreadyInstalledpdfArchitectVersion.Major >= 9;
+                _latestPdfArchitectInstalled = _alreadyInstalledPdfArchitectVersion.Major >= 9;
             }
         }
 
@@ -97,7 +97,7 @@ namespace taldario.PDFCreator.Setup.GUI
                     proxyUserName: userInput.ProxySettings.ProxyUsername,
                     proxyPassword: userInput.ProxySettings.ProxyPassword,
                     pdfArchitectLatestInstalled: _latestPdfArchitectInstalled,
-                    installedPdfArchitectVersion: _alreadyInstalledpdfArchitectVersion,
+                    installedPdfArchitectVersion: _alreadyInstalledPdfArchitectVersion,
                     selectedSetupComponents: string.Join(",", setupComponents),
                     setupMode: userInput.SetupMode,
                     architecture: _architectureHelper.GetArchitecture(),
@@ -114,9 +114,9 @@ namespace taldario.PDFCreator.Setup.GUI
                 {
                     // An empty or whitespace campaign is not written, but the install id still is.
                     if (!string.IsNullOrWhiteSpace(_editionProperties.Campaign))
-                        _ipdfCreatorRegistryHelper.WriteCampaign(_editionProperties.Campaign);
+                        _pdfCreatorRegistryHelper.WriteCampaign(_editionProperties.Campaign);
 
-                    _ipdfCreatorRegistryHelper.WriteUuid(_installProperties.InstallId);
+                    _pdfCreatorRegistryHelper.WriteUuid(_installProperties.InstallId);
                 }
             }
             catch

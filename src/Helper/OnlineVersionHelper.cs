@@ -37,16 +37,16 @@ namespace taldario.PDFCreator.Setup.GUI.Helper
         private readonly IEditionProperties _editionProperties;
         private readonly ICurrentVersionHelper _currentVersionHelper;
         private readonly IDownloader _downloader;
-        private readonly IReleaseInfoParser _changeParser;
+        private readonly IReleaseInfoParser _releaseInfoParser;
         private readonly SemaphoreSlim _loadingOnlineVersionSemaphore = new SemaphoreSlim(1);
         private Task<IPdfCreatorOnlineVersion> _loadingOnlineVersionTask;
 
-        public OnlineVersionHelper(IEditionProperties editionProperties, ICurrentVersionHelper versionHelper, IDownloader downloader, IReleaseInfoParser changeParser)
+        public OnlineVersionHelper(IEditionProperties editionProperties, ICurrentVersionHelper versionHelper, IDownloader downloader, IReleaseInfoParser releaseInfoParser)
         {
             _editionProperties = editionProperties;
             _currentVersionHelper = versionHelper;
             _downloader = downloader;
-            _changeParser = changeParser;
+            _releaseInfoParser = releaseInfoParser;
         }
 
         public async Task<IPdfCreatorOnlineVersion> LoadOnlineVersionAsync()
@@ -99,7 +99,7 @@ namespace taldario.PDFCreator.Setup.GUI.Helper
                     if (currentVersion.CompareTo(onlineVersionValue) < 0)
                     {
                         var changelogString = await RetrieveFileFromUrl(_editionProperties.ChangeLogUrl);
-                        var newChangelogs = _changeParser.Parse(changelogString);
+                        var newChangelogs = _releaseInfoParser.Parse(changelogString);
 
                         newVersions = newChangelogs.FindAll(release => release.Version > currentVersion);
                     }

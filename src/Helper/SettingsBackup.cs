@@ -30,8 +30,8 @@ namespace taldario.PDFCreator.Setup.GUI.Helper
         {
             try
             {
-                var bak = new RegistryStorage(registryHive, key, false);
-                bak.ReadData(data);
+                var registryStorage = new RegistryStorage(registryHive, key, false);
+                registryStorage.ReadData(data);
             }
             catch
             {
@@ -42,8 +42,8 @@ namespace taldario.PDFCreator.Setup.GUI.Helper
         {
             try
             {
-                var bak = new RegistryStorage(registryHive, key, false);
-                bak.WriteData(data);
+                var registryStorage = new RegistryStorage(registryHive, key, false);
+                registryStorage.WriteData(data);
             }
             catch
             {

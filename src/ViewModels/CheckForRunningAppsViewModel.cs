@@ -24,11 +24,11 @@ namespace taldario.PDFCreator.Setup.GUI.ViewModels
         private readonly List<MutexName> _mutexList;
 
         public CheckForRunningAppsViewModel(ITranslationUpdater translationUpdater,
-            IMutexHelper mutexHelper, IPDFCreatorStandbyHelper pdfPDFCreatorStandbyHelper) : base(translationUpdater)
+            IMutexHelper mutexHelper, IPDFCreatorStandbyHelper pdfCreatorStandbyHelper) : base(translationUpdater)
         {
             _mutexHelper = mutexHelper;
             _mutexList = MutexNames.KnownProgramMutex.ToList();
-            _pdfCreatorStandbyHelper = pdfPDFCreatorStandbyHelper;
+            _pdfCreatorStandbyHelper = pdfCreatorStandbyHelper;
         }
 
         public event EventHandler ClosingRequest;

@@ -39,11 +39,11 @@ namespace taldario.PDFCreator.Setup.GUI.ViewModels
         private string _errorMessage;
         private string _logFile;
 
-        public ErrorViewModel(ITranslationUpdater translationUpdater ,ISetupStatusProvider setupStatusProvider,  ISetupRunner setupRunner, IUrlOpenCommand urlUrlOpenCommand) : base(translationUpdater)
+        public ErrorViewModel(ITranslationUpdater translationUpdater ,ISetupStatusProvider setupStatusProvider,  ISetupRunner setupRunner, IUrlOpenCommand urlOpenCommand) : base(translationUpdater)
         {
             _setupStatusProvider = setupStatusProvider;
             _setupRunner = setupRunner;
-            UrlOpenCommand = urlUrlOpenCommand;
+            UrlOpenCommand = urlOpenCommand;
 
             CloseCommand = new DelegateCommand(o =>
              {

@@ -77,16 +77,16 @@ namespace taldario.PDFCreator.Setup.GUI.ViewModels
         {
             // The start command completes the step even if the launch fails; the failure is only
             // logged.
-            var pdfCreatorPatch = PathSafe.Combine(UserInput.InstallDirectory, _editionProperties.ApplicationFilename);
+            var pdfCreatorPath = PathSafe.Combine(UserInput.InstallDirectory, _editionProperties.ApplicationFilename);
 
             try
             {
-                _processStarter.StartUnelevated(pdfCreatorPatch);
-                Logger.Info("User launched " + pdfCreatorPatch);
+                _processStarter.StartUnelevated(pdfCreatorPath);
+                Logger.Info("User launched " + pdfCreatorPath);
             }
             catch
             {
-                Logger.Error($"There was an error while launching {pdfCreatorPatch}");
+                Logger.Error($"There was an error while launching {pdfCreatorPath}");
             }
 
             _taskCompletionSource.TrySetResult(null);
