@@ -34,14 +34,14 @@ namespace taldario.PDFCreator.Setup.GUI.Helper
         {
             try
             {
-                var targetFolder = ExitReasonExtension.IsSuccess(exitReason) ? userInput.InstallDirectory : Path.GetTempPath();
+                var targetFolder = exitReason.IsSuccess() ? userInput.InstallDirectory : Path.GetTempPath();
 
                 var content = new StringBuilder();
 
                 using (var fileStream = new FileStream(LogFilename, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
-                using (var stream = new StreamReader(fileStream))
+                using (var reader = new StreamReader(fileStream))
                 {
-                    content.Append(stream.ReadToEnd());
+                    content.Append(reader.ReadToEnd());
                 }
 
                 if (msiLogFile != null && _file.Exists(msiLogFile))

@@ -116,7 +116,7 @@ namespace taldario.PDFCreator.Setup.GUI.Helper
             return onlineVersion;
         }
 
-        private System.IO.Stream CreateStreamFromString(string s)
+        private Stream CreateStreamFromString(string s)
         {
             var stream = new MemoryStream();
             var writer = new StreamWriter(stream);

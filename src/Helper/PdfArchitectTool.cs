@@ -33,22 +33,17 @@ namespace taldario.PDFCreator.Setup.GUI.Helper
 
         private int MajorVersion { get; }
 
-        private SystemInterface.IO.IPath _path;
-        private SystemInterface.IO.IFile _file;
-        private int _progress;
+        private IPath _path;
+        private IFile _file;
 
         private PdfArchitectDownloadProperties _pdfArchitectDownloadProperties;
 
         private IRegistry _registry;
 
-        public int Progress
-        {
-            get => _progress;
-            set => _progress = value;
-        }
+        public int Progress { get; set; }
 
         public PdfArchitectTool(IRuntimeFileLocationProvider runtimeFileLocationProvider,
-                                IProcessStarter processStarter, SystemInterface.IO.IPath path, SystemInterface.IO.IFile file, IDownloader downloader, PdfArchitectDownloadProperties pdfArchitectDownloadProperties, IRegistry registry)
+                                IProcessStarter processStarter, IPath path, IFile file, IDownloader downloader, PdfArchitectDownloadProperties pdfArchitectDownloadProperties, IRegistry registry)
         {
             _registry = registry;
             _pdfArchitectDownloadProperties = pdfArchitectDownloadProperties;
@@ -82,7 +77,7 @@ namespace taldario.PDFCreator.Setup.GUI.Helper
             return _path.Combine(_path.GetTempPath(), filename);
         }
 
-        public async Task<string> Download(System.Collections.Generic.IReadOnlyDictionary<string, string> webtoolsParameters)
+        public async Task<string> Download(IReadOnlyDictionary<string, string> webtoolsParameters)
         {
             //Starting download
             _logger.Info("Starting download");
@@ -93,8 +88,6 @@ namespace taldario.PDFCreator.Setup.GUI.Helper
 
             _logger.Info("Download filename is {0}", tempSetupFullFilename);
 
-            var downloadTargetPath = tempSetupFullFilename;
-
             try
             {
                 var cancellationTokenSource = new CancellationTokenSource();
@@ -102,7 +95,7 @@ namespace taldario.PDFCreator.Setup.GUI.Helper
 
                 var url = _pdfArchitectDownloadProperties.BuildUrl(webtoolsParameters);
 
-                await _downloader.DownloadFileAsync(url, downloadTargetPath,
+                await _downloader.DownloadFileAsync(url, tempSetupFullFilename,
                                                     cancellationTokenSource.Token, progress => { Progress = progress; });
 
                 _logger.Info("Download completed");
@@ -110,7 +103,7 @@ namespace taldario.PDFCreator.Setup.GUI.Helper
             catch (WebException ex)
             {
                 _logger.Warn(ex, "Error while downloading file");
-                TryDeleteTempFile(downloadTargetPath);
+                TryDeleteTempFile(tempSetupFullFilename);
                 throw;
             }
 
@@ -178,7 +171,7 @@ namespace taldario.PDFCreator.Setup.GUI.Helper
         {
             try
             {
-                var key = baseKey.CreateSubKey(subkey);
+                baseKey.CreateSubKey(subkey);
             }
             catch
             {
@@ -202,8 +195,7 @@ namespace taldario.PDFCreator.Setup.GUI.Helper
 
         private string GetSubKey()
         {
-            var pdfArchitectDisplayName = MsiDisplayName;
-            return $@"SOFTWARE\{pdfArchitectDisplayName}\Links";
+            return $@"SOFTWARE\{MsiDisplayName}\Links";
         }
 
         private void SetPDFArchitectAdditionalRegParams(string pdfArchitectAdditionalRegParams)

@@ -14,9 +14,9 @@ namespace taldario.PDFCreator.Setup.GUI.Installer
             var dict = new Dictionary<string, string>();
 
             dict["ADDLOCAL"] = BuildSetupComponentsString(userInput);
+            dict["NOINSTALLCHECK"] = "1";
             // Reboot is suppressed so the setup can report reboot-needed codes itself instead of
             // restarting.
-            dict["NOINSTALLCHECK"] = "1";
             dict["Reboot"] = "ReallySuppress";
 
             if (!string.IsNullOrEmpty(userInput.InstallDirectory))
@@ -64,7 +64,7 @@ namespace taldario.PDFCreator.Setup.GUI.Installer
         private static string BuildSetupComponentsString(UserInput userInput)
         {
             return
-                $"MAINPROGRAM" +
+                "MAINPROGRAM" +
                 $"{(userInput.HotFolderIsSelected ? ",HOTFOLDER" : "")}" +
                 $"{(userInput.Images2PdfIsSelected ? ",IMAGES2PDF" : "")}" +
                 $"{(userInput.DesktopShortcutIsSelected ? ",DESKTOP_SHORTCUT" : "")}" +

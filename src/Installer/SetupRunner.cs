@@ -215,26 +215,24 @@ namespace taldario.PDFCreator.Setup.GUI.Installer
             // once.
             var tcs = new TaskCompletionSource<bool>();
 
-            var msiSetup = _wixSharpSetup;
-
             // Handlers are added on every call, so calling RunInstall more than once stacks them,
             // and a second SetupComplete would throw on SetResult.
-            msiSetup.ActionStarted += (sender, a) =>
+            _wixSharpSetup.ActionStarted += (sender, a) =>
             {
-                UpdateInstallAction(msiSetup.CurrentActionName);
+                UpdateInstallAction(_wixSharpSetup.CurrentActionName);
             };
 
-            msiSetup.ProgressChanged += (sender, a) =>
+            _wixSharpSetup.ProgressChanged += (sender, a) =>
             {
-                HandleMsiProgressChanged(msiSetup);
+                HandleMsiProgressChanged(_wixSharpSetup);
             };
 
-            msiSetup.SetupComplete += (sender, a) =>
+            _wixSharpSetup.SetupComplete += (sender, a) =>
             {
                 tcs.SetResult(true);
             };
 
-            msiSetup.StartInstall(args);
+            _wixSharpSetup.StartInstall(args);
 
             await tcs.Task;
 

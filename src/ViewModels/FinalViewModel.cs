@@ -131,8 +131,7 @@ namespace taldario.PDFCreator.Setup.GUI.ViewModels
             var rawNormalizedVersionString = _versionHelper.FormatWithBuildNumber();
             // Example: "1.2.3 (Build 45)" gives "1.2.3_Build_45": spaces and brackets become "_",
             // one pass merges double "_", and outer "_" are trimmed.
-            var normalizedVersionString = rawNormalizedVersionString.Replace(" ", "_").Replace("(", "_").Replace(")", "_").Replace("__", "_").Trim('_');
-            return normalizedVersionString;
+            return rawNormalizedVersionString.Replace(" ", "_").Replace("(", "_").Replace(")", "_").Replace("__", "_").Trim('_');
         }
 
         private bool PrioritySupportCanExecute(object obj)

@@ -1,8 +1,6 @@
 using taldario.Obsidian;
 using System.Windows.Input;
-using System.Security.Policy;
 using System;
-using System.Windows.Forms;
 using taldario.PDFCreator.Setup.Shared.Translations;
 using taldario.PDFCreator.Setup.GUI.Interactions;
 using taldario.PDFCreator.Setup.GUI.Translations;

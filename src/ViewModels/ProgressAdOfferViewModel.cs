@@ -75,7 +75,7 @@ namespace taldario.PDFCreator.Setup.GUI.ViewModels
             await Task.WhenAny(_bannerTask, Task.Delay(bannerTimeout));
 
             // This part of the progress view only needs to be shown if the banner was loaded successfully within 3s
-            // Otherwise, there is no adverising being shown
+            // Otherwise, there is no advertising being shown
             try
             {
                 if (_bannerTask.IsCompleted)
